@@ -12,8 +12,10 @@ using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
 using MelonLoader;
-using S1API.Money;
 using UnityEngine;
+
+// MelonLoader loads only an assembly that names its mod type here.
+[assembly: MelonInfo(typeof(DealPayoutBoost.Core), "Deal Payout Boost", "1.0.0", "DealPayoutBoost")]
 
 namespace DealPayoutBoost
 {

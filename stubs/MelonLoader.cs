@@ -67,7 +67,7 @@ namespace MelonLoader
 
     public static class MelonPreferences
     {
-        internal static readonly string FilePath = Path.Combine("UserData", "MelonPreferences.cfg");
+        private static readonly string FilePath = Path.Combine("UserData", "MelonPreferences.cfg");
         private static readonly List<MelonPreferences_Category> _categories = new List<MelonPreferences_Category>();
 
         public static MelonPreferences_Category GetCategory(string identifier)

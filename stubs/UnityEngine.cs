@@ -86,7 +86,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            _pixels = new Color32[width * height];
         }
 
         public int width { get; }

@@ -34,8 +34,10 @@ namespace DealPayoutBoost
         /// </summary>
         internal static float TotalExtra;
 
-        // Contract instances already boosted, so a contract is only ever boosted once.
-        private static readonly HashSet<IntPtr> Boosted = new HashSet<IntPtr>();
+        // Contract instances already boosted, so a contract is only ever boosted once. Each is held
+        // while its pointer is kept, so its address can't pass to a later contract.
+        private static readonly Dictionary<IntPtr, global::Il2CppScheduleOne.Quests.Contract> Boosted =
+            new Dictionary<IntPtr, global::Il2CppScheduleOne.Quests.Contract>();
 
         /// <summary>
         /// Turns the percent into a multiplier: 15 gives 1.15, 0 gives exactly 1, 200 gives 3.
@@ -135,7 +137,7 @@ namespace DealPayoutBoost
                 }
                 // Keyed by the contract's native pointer; the pointer is added before the payment
                 // check, so a contract with no payment is also marked.
-                if (!Boosted.Add(c.Pointer))
+                if (!Boosted.TryAdd(c.Pointer, c))
                 {
                     return;
                 }

@@ -11,6 +11,10 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
+using Il2CppScheduleOne.DevUtilities;
+using Il2CppScheduleOne.Economy;
+using Il2CppScheduleOne.Money;
+using Il2CppScheduleOne.Quests;
 using MelonLoader;
 using UnityEngine;
 
@@ -36,8 +40,7 @@ namespace DealPayoutBoost
 
         // Contract instances already boosted, so a contract is only ever boosted once. Each is held
         // while its pointer is kept, so its address can't pass to a later contract.
-        private static readonly Dictionary<IntPtr, global::Il2CppScheduleOne.Quests.Contract> Boosted =
-            new Dictionary<IntPtr, global::Il2CppScheduleOne.Quests.Contract>();
+        private static readonly Dictionary<IntPtr, Contract> Boosted = new Dictionary<IntPtr, Contract>();
 
         /// <summary>
         /// Turns the percent into a multiplier: 15 gives 1.15, 0 gives exactly 1, 200 gives 3.
@@ -76,7 +79,7 @@ namespace DealPayoutBoost
             // it runs, so the payout is worked out from the boosted amount.
             try
             {
-                MethodInfo m = AccessTools.Method(typeof(global::Il2CppScheduleOne.Economy.Customer), "ProcessHandover");
+                MethodInfo m = AccessTools.Method(typeof(Customer), "ProcessHandover");
                 // If the method can't be found or patched, only a warning is logged and deals pay
                 // normally; the preferences and the app still work.
                 HarmonyInstance.Patch(m, prefix: new HarmonyMethod(typeof(Core), nameof(Pre)));
@@ -100,8 +103,7 @@ namespace DealPayoutBoost
         {
             try
             {
-                return global::Il2CppScheduleOne.DevUtilities.NetworkSingleton<global::Il2CppScheduleOne.Money.MoneyManager>
-                    .Instance.cashBalance;
+                return NetworkSingleton<MoneyManager>.Instance.cashBalance;
             }
             catch
             {
@@ -113,11 +115,11 @@ namespace DealPayoutBoost
 
         // Runs just before the customer processes a handover. Bump the contract's payment so a
         // $50 deal pays 50 * Factor, rounded to whole dollars.
-        private static void Pre(global::Il2CppScheduleOne.Quests.Contract __0, bool __2)
+        private static void Pre(Contract __0, bool __2)
         {
             // Harmony fills __0 and __2 with the patched method's first and third arguments by
             // position; the third is treated as whether the player made the handover.
-            global::Il2CppScheduleOne.Quests.Contract c = __0;
+            Contract c = __0;
             bool byPlayer = __2;
             try
             {

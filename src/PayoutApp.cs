@@ -8,6 +8,8 @@
  * move from feeding back into Set. The icon is drawn in code once and cached.
  */
 using System;
+using Il2CppScheduleOne.DevUtilities;
+using Il2CppScheduleOne.UI.Phone;
 using MelonLoader;
 using S1API.PhoneApp;
 using S1API.UI;
@@ -67,7 +69,7 @@ namespace DealPayoutBoost
                 {
                     return "no app";
                 }
-                try { global::Il2CppScheduleOne.DevUtilities.PlayerSingleton<global::Il2CppScheduleOne.UI.Phone.Phone>.Instance.SetIsOpen(true); } catch { }
+                try { PlayerSingleton<Phone>.Instance.SetIsOpen(true); } catch { }
                 _inst.OpenApp();
                 return "opened";
             }

@@ -338,7 +338,7 @@ namespace DealPayoutBoost
                         (x - 64) * (x - 64) + (y - 58) * (y - 58) < 150) { col = bagD; }
                     // For rows 96–112 the allowed half-width is (112 − y) × 0.9, which is 14.4 at
                     // row 96 and 0 at row 112, so the white shape narrows toward the top.
-                    if (y >= 88 && y <= 112 && Mathf.Abs(x - 64) <= (112 - y) * 0.9f && y >= 96) { col = white; }
+                    if (y >= 96 && y <= 112 && Mathf.Abs(x - 64) <= (112 - y) * 0.9f) { col = white; }
                     // A white bar 11 px wide fills rows 86–97 below that shape.
                     if (y >= 86 && y < 98 && Mathf.Abs(x - 64) <= 5) { col = white; }
                     px[y * n + x] = col;

@@ -180,18 +180,16 @@ namespace DealPayoutBoost
                     new Action(() => Set(p))));
             }
 
-            var dl = UIFactory.ButtonWithLabel("Dealers", "", panel.transform,
+            var dealers = UIFactory.ButtonWithLabel("Dealers", "", panel.transform,
                 new Color(0.22f, 0.26f, 0.32f), 300f, 42f);
-            GameObject dgo = dl.Item1;
-            Button db = dl.Item2;
             // The third item is the button's label text, kept so Refresh can show the dealers
             // state on it.
-            _dealers = dl.Item3;
-            RectTransform drt = dgo.GetComponent<RectTransform>();
+            _dealers = dealers.Item3;
+            RectTransform drt = dealers.Item1.GetComponent<RectTransform>();
             drt.anchorMin = drt.anchorMax = new Vector2(0.5f, 1f);
             drt.pivot = new Vector2(0.5f, 1f);
             drt.anchoredPosition = new Vector2(0f, -398f);
-            db.onClick.AddListener(DelegateSupport.ConvertDelegate<UnityAction>(
+            dealers.Item2.onClick.AddListener(DelegateSupport.ConvertDelegate<UnityAction>(
                 new Action(() =>
                 {
                     // Flipping the entry takes effect from the next handover, because Pre reads
